@@ -10,7 +10,6 @@ using System.Threading;
 using irisDataBase;
 using irisHelper;
 using irisIoControll;
-using irisPrint;
 using irisRefactor.FrmService;
 using irisRefactor.IrisCamera;
 using irisRefactor.IrisDoor;
