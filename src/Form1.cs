@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using irisRefactor.FrmService;
@@ -42,6 +43,8 @@ namespace irisRefactor
 
             Controls.Add(picLive);
             Controls.Add(panel1);
+            //在界面线程创建提示面板的句柄，后台线程显示它时才会绘制
+            Load += delegate { IntPtr handle = panel1.Handle; handle = label6.Handle; };
             FormClosing += delegate { ProMemory.cameraController.CloseCamera(); };
         }
 
