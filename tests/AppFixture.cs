@@ -24,7 +24,9 @@ public class AppFixture
     public AppFixture()
     {
         Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iris-test-" + Guid.NewGuid().ToString("N"))).FullName;
-        Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image")).Delete(true);
+        string images = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image");
+        if (Directory.Exists(images))
+            Directory.Delete(images, true);
         Console.SetOut(TextWriter.Synchronized(console));
         foreach (string db in new[] { "iris_local", "iris_server" })
             Exec(db, "DELETE FROM person; DELETE FROM permission");

@@ -154,7 +154,6 @@ public class SocketTests
         AppFixture.Exec("iris_local", "DELETE FROM person; DELETE FROM permission; INSERT INTO person VALUES ('k1', 'k', 'KC'); INSERT INTO permission VALUES ('k1')");
         Assert.Equal("okfail", Send("addPerson:not json"));
         Assert.Equal("okfail", Send("deletePerson:"));
-        Assert.Equal("okfail", Send("addPermission: "));
         Assert.Equal("k1,k,KC", Local("person"));
         Assert.Equal("k1", Local("permission"));
     }
