@@ -13,8 +13,8 @@ namespace irisRefactor
         private static Form1 _form1 = null;
 
         public PictureBox picLive = new PictureBox();
-        public Panel panel1 = new Panel();
-        public Label label6 = new Label();
+        public Panel panel1 = new UiPanel();
+        public Label label6 = new UiLabel();
 
         public static Form1 GetInstance()
         {
@@ -43,7 +43,7 @@ namespace irisRefactor
 
             Controls.Add(picLive);
             Controls.Add(panel1);
-            //在界面线程创建提示面板的句柄，后台线程显示它时才会绘制
+            //在界面线程创建提示面板的句柄，后台线程的改动才会转到界面线程
             Load += delegate { IntPtr handle = panel1.Handle; handle = label6.Handle; };
             FormClosing += delegate { ProMemory.cameraController.CloseCamera(); };
         }
@@ -53,6 +53,11 @@ namespace irisRefactor
         /// </summary>
         public void ReInitialize()
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)ReInitialize);
+                return;
+            }
             picLive.Visible = true;
         }
 
@@ -61,8 +66,65 @@ namespace irisRefactor
         /// </summary>
         public void ReInitializeToSleep()
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)ReInitializeToSleep);
+                return;
+            }
             ProMemory.findingEyes = false;
             picLive.Visible = false;
+        }
+
+        /// <summary>
+        /// 提示面板：后台线程的显示、隐藏与刷新在界面线程执行
+        /// </summary>
+        private class UiPanel : Panel
+        {
+            protected override void SetVisibleCore(bool value)
+            {
+                if (InvokeRequired)
+                    Invoke((MethodInvoker)delegate { SetVisibleCore(value); });
+                else
+                    base.SetVisibleCore(value);
+            }
+
+            public override void Refresh()
+            {
+                if (InvokeRequired)
+                    Invoke((MethodInvoker)Refresh);
+                else
+                    base.Refresh();
+            }
+        }
+
+        /// <summary>
+        /// 提示文字：后台线程改文字与颜色在界面线程执行
+        /// </summary>
+        private class UiLabel : Label
+        {
+            public override string Text
+            {
+                get { return base.Text; }
+                set
+                {
+                    if (InvokeRequired)
+                        Invoke((MethodInvoker)delegate { Text = value; });
+                    else
+                        base.Text = value;
+                }
+            }
+
+            public override Color ForeColor
+            {
+                get { return base.ForeColor; }
+                set
+                {
+                    if (InvokeRequired)
+                        Invoke((MethodInvoker)delegate { ForeColor = value; });
+                    else
+                        base.ForeColor = value;
+                }
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ public class SocketTests
     {
         this.app = app;
         app.Settle();
-        Form1.GetInstance().label6.TextChanged += (s, e) => { lock (messages) messages.Add(Form1.GetInstance().label6.Text); };
+        Form1.GetInstance().label6.TextChanged += (s, e) => { lock (messages) messages.Add((Form1.GetInstance().InvokeRequired ? "非界面线程：" : "") + Form1.GetInstance().label6.Text); };
     }
 
     /// <summary>
@@ -42,6 +42,19 @@ public class SocketTests
         }
     }
 
+    /// <summary>
+    /// 发一条指令，读到第一条回复后异常断开
+    /// </summary>
+    private static void SendAndAbort(string msg)
+    {
+        TcpClient client = new TcpClient("127.0.0.1", int.Parse(ConfigHelper.GetAppConfig("ListenPort")));
+        client.GetStream().Write(Encoding.UTF8.GetBytes(msg), 0, Encoding.UTF8.GetByteCount(msg));
+        client.Client.Shutdown(SocketShutdown.Send);
+        client.GetStream().Read(new byte[2], 0, 2);
+        client.Client.LingerState = new LingerOption(true, 0);
+        client.Close();
+    }
+
     private static string Local(string table)
     {
         return AppFixture.Rows("iris_local", "SELECT * FROM " + table + " ORDER BY person_id");
@@ -54,6 +67,7 @@ public class SocketTests
         int opened = DoorSystem.openCount;
         try
         {
+            Assert.Equal("ok", Send("unknown"));
             Assert.Equal("ok", Send("open"));
             Assert.Equal(opened + 1, DoorSystem.openCount);
             Assert.True(ProMemory.m_bGrabbing);
@@ -146,6 +160,11 @@ public class SocketTests
         Assert.Equal("", Local("permission"));
         Assert.Equal("okok", Send("deletePerson:a1"));
         Assert.Equal("", Local("person"));
+
+        SendAndAbort("addPerson:{\"person_id\":\"a2\",\"name\":\"新人\",\"iris_code\":\"AC2\"}");
+        app.Settle();
+        Assert.Equal("a2,新人,AC2", Local("person"));
+        Assert.Equal("okok", Send("addPermission:a2"));
     }
 
     [Fact]

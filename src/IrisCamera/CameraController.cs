@@ -55,7 +55,7 @@ namespace irisRefactor.IrisCamera
                 //If there is device then connect it
                 if (nResult != 0)
                 {
-                    ProMemory.timerCamera.Dispose();
+                    ProMemory.timerCamera.Stop();
 
                     ProMemory.IoControllService.GreenOff();
                     ProMemory.IoControllService.RedOff();
@@ -108,6 +108,8 @@ namespace irisRefactor.IrisCamera
                         System.Windows.Forms.MessageBox.Show("相机打开失败!", "提示");
                     else
                         System.Windows.Forms.MessageBox.Show("No Device!", "Message");
+                    //打开失败，由定时器重连
+                    ProMemory.timerCamera.Start();
                     return;
                 }
 
@@ -122,6 +124,10 @@ namespace irisRefactor.IrisCamera
                         System.Windows.Forms.MessageBox.Show("注册回调失败!", "提示");
                     else
                         System.Windows.Forms.MessageBox.Show("regist failed", "message");
+                    //没有图像回调不取流，关闭相机由定时器重连
+                    m_pOperator.Close();
+                    ProMemory.timerCamera.Start();
+                    return;
                 }
                 ProMemory.CallBackFunc = new MyCamera.cbExceptiondelegate(getException);
                 nRet = m_pOperator.RegisterExceptionCallBack(ProMemory.CallBackFunc, IntPtr.Zero);
@@ -251,7 +257,7 @@ namespace irisRefactor.IrisCamera
                         {
                             strMsg += "停止取流成功;";
 
-                            ProMemory.m_bGrabbing = !ProMemory.m_bGrabbing;
+                            ProMemory.m_bGrabbing = false;
                         }
                     }
 
@@ -264,7 +270,7 @@ namespace irisRefactor.IrisCamera
                     {
                         strMsg += "开始取流成功;";
 
-                        ProMemory.m_bGrabbing = !ProMemory.m_bGrabbing;
+                        ProMemory.m_bGrabbing = true;
 
                         Thread.Sleep(1000);
                         
@@ -293,10 +299,11 @@ namespace irisRefactor.IrisCamera
         {
             int nRet = m_pOperator.StopGrabbing();
 
+            //在界面线程清空画面
             if (ProMemory.formType == "1")
-                Form1.GetInstance().picLive.Image = null;
+                Form1.GetInstance().Invoke((System.Windows.Forms.MethodInvoker)delegate { Form1.GetInstance().picLive.Image = null; });
             else if (ProMemory.formType == "2")
-                Form2.GetInstance().picLive.Image = null;
+                Form2.GetInstance().Invoke((System.Windows.Forms.MethodInvoker)delegate { Form2.GetInstance().picLive.Image = null; });
             ProMemory.m_bGrabbing = false;
         }
     }

@@ -103,6 +103,7 @@ namespace irisRefactor.IrisScoket
             int rcvlen = 0;     //已接收数据的大小  
             byte[] rcvbyte = new byte[1024];    //存储内容  
             MemoryStream stream = new MemoryStream();
+            bool isSyningSet = false;   //本连接是否置了同步标志
             writeIpConfig();
             try
             {
@@ -125,17 +126,31 @@ namespace irisRefactor.IrisScoket
                 while (ProMemory.jobRuning) { isWait = true;  }
                 if (ProMemory.isSyning) return;
                 ProMemory.isSyning = true;
+                isSyningSet = true;
                 ProMemory.IoControllService.setYellowFlash(false);
                 Thread.Sleep(500);
                 dealScoketMsg(myClientSocket,msg);
             }
             catch (Exception ex)
             {
-                myClientSocket.Shutdown(SocketShutdown.Both);
+                LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "处理客户端消息失败：" + ex.Message);
+                //复位同步标志并恢复取流，否则之后的同步都被跳过
+                if (isSyningSet)
+                {
+                    isWait = false;
+                    ProMemory.isSyning = false;
+                    ProMemory.cameraController.ContinuousShot_TriggerOff();
+                }
+                //客户端已断开时不能再Shutdown
+                if (myClientSocket.Connected)
+                    myClientSocket.Shutdown(SocketShutdown.Both);
                 myClientSocket.Close();
 
             }
-            myClientSocket.Close();
+            finally
+            {
+                myClientSocket.Close();
+            }
         }
 
         /// <summary>
@@ -177,6 +192,7 @@ namespace irisRefactor.IrisScoket
                 catch (Exception ex)
                 {
                     result = -1;
+                    DatabaseLocal.CloseDB();
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "数据库清空失败" + ex.Message);
                 }
                 finally
@@ -290,6 +306,12 @@ namespace irisRefactor.IrisScoket
                     }
                 }
             }
+            else
+            {
+                //无法识别的指令，结束本次同步
+                isWait = false;
+                ProMemory.isSyning = false;
+            }
         }
 
         /// <summary>
@@ -320,6 +342,8 @@ namespace irisRefactor.IrisScoket
             {
                 result = -1;
                 data = "fail";
+                DatabaseServer.CloseDB();
+                DatabaseLocal.CloseDB();
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "updateDatabase 数据库同步失败" + ex.Message);
             }
             finally
@@ -427,6 +451,7 @@ namespace irisRefactor.IrisScoket
             catch (Exception ex)
             {
                 result = -1;
+                DatabaseLocal.CloseDB();
 
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "updateDatabase 数据库同步失败" + ex.Message);
 
@@ -522,6 +547,7 @@ namespace irisRefactor.IrisScoket
             catch (Exception ex)
             {
                 result = -1;
+                DatabaseLocal.CloseDB();
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "updateDatabase 数据库同步失败" + ex.Message);
             }
             finally
