@@ -284,7 +284,7 @@ namespace irisRefactor.IrisCamera
                 else if (ProMemory.formType == "2")
                     nResult = m_pOperator.Display(Form2.GetInstance().picLive.Handle);
 
-                if (nResult != 0)
+                if (nResult != MyCamera.MV_OK)
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "DISPLAY：FAIEL");
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, strMsg);
                 ProMemory.findingEyes = true;

@@ -32,7 +32,7 @@ namespace irisRefactor.IrisScoket
         //服务端启动监听，传入监听端口
         public void start()
         {
-            IPAddress ip = IPAddress.Parse(IPAddress.Any.ToString());
+            IPAddress ip = IPAddress.Any;
             int port = Convert.ToInt32(ProMemory.appConfig.DbServerConfig.ListenPort);
 
             serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream,ProtocolType.Tcp);
@@ -612,10 +612,9 @@ namespace irisRefactor.IrisScoket
         /// <param name="data"></param>
         public void Http(string url, Hashtable header = null, string data = null)
         {
-            string ContentType = "application/json;charset=utf-8";
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
             req.Method = "POST";
-            req.ContentType = string.IsNullOrEmpty(ContentType) ? "application/json;charset=utf-8" : ContentType;
+            req.ContentType = "application/json;charset=utf-8";
             if (header != null)
             {
                 foreach (var key in header.Keys)
@@ -634,7 +633,7 @@ namespace irisRefactor.IrisScoket
             }
 
             //获取响应参数
-            HttpWebResponse responses = (HttpWebResponse)req.GetResponse();
+            WebResponse responses = req.GetResponse();
             Stream htmlStream = responses.GetResponseStream();
             StreamReader streamReader = new StreamReader(htmlStream, Encoding.GetEncoding("utf-8"));
 
